@@ -131,6 +131,7 @@ namespace BriviNix
                 // ClipboardSaveJpg.
                 System.Drawing.Image img = System.Drawing.Image.FromFile(Path);
                 System.Windows.Forms.Clipboard.SetDataObject(img, true);
+                img.Dispose();
                 functionReturnValue = true;
             }
             catch (Exception ex)
@@ -249,6 +250,7 @@ namespace BriviNix
 
                     System.Windows.Forms.Clipboard.SetDataObject(bitmapMerge, true);
                     writeableBitmap.Dispose();
+                    avatar.Dispose();
                     bitmapMerge.Dispose();
                     functionReturnValue = true;
                 }
@@ -330,6 +332,7 @@ namespace BriviNix
                     // The merged bitmap is saved in a format chosen from the file name's
                     // extension; with no known extension it becomes PNG.
                     writeableBitmap.Dispose();
+                    avatar.Dispose();
                     bitmapMerge.Save(FileName);
                     bitmapMerge.Dispose();
                     functionReturnValue = true;
