@@ -384,9 +384,9 @@ namespace BriviNix
                 var writer = new ZXing.BarcodeWriter();
                 writer.Format = ZXing.BarcodeFormat.DATA_MATRIX;
                 var options = new ZXing.Datamatrix.DatamatrixEncodingOptions();
-                // Encodation 0 fixes one mode instead of automatic switching; the original note
+                // ASCII encodation fixes one mode instead of automatic switching; the original note
                 // says the output is read over TCP or USB and otherwise comes out garbled.
-                options.DefaultEncodation = 0;                            // 无压缩  自动编码方式不适合其他程序读取（从TCP USB这些读取会乱码）
+                options.DefaultEncodation = ZXing.Datamatrix.Encoder.Encodation.ASCII;                            // 无压缩  自动编码方式不适合其他程序读取（从TCP USB这些读取会乱码）
                 // The symbol stays square and between 10 and 150 modules on a side; data that does
                 // not fit fails and ends in the catch.
                 options.MinSize = new ZXing.Dimension(10, 10);
@@ -424,7 +424,7 @@ namespace BriviNix
                 var writer = new ZXing.BarcodeWriter();
                 writer.Format = ZXing.BarcodeFormat.DATA_MATRIX;
                 var options = new ZXing.Datamatrix.DatamatrixEncodingOptions();
-                options.DefaultEncodation = 0;                            // 无压缩  自动编码方式不适合其他程序读取（从TCP USB这些读取会乱码）
+                options.DefaultEncodation = ZXing.Datamatrix.Encoder.Encodation.ASCII;                            // 无压缩  自动编码方式不适合其他程序读取（从TCP USB这些读取会乱码）
                 options.MinSize = new ZXing.Dimension(10, 10);
                 options.MaxSize = new ZXing.Dimension(150, 150);
                 options.SymbolShape = ZXing.Datamatrix.Encoder.SymbolShapeHint.FORCE_SQUARE;
