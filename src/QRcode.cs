@@ -171,7 +171,7 @@ namespace BriviNix
                 return false;
             // Only square images are produced, and the height always equals the width.
             var PHeight = PWidth;
-            if ((LogoName ?? "") == "")
+            if (string.IsNullOrEmpty(LogoName))
             {
                 try
                 {
@@ -272,7 +272,7 @@ namespace BriviNix
             var PHeight = PWidth;
             // The logo path mirrors QRToClipboard; keep the two in step when sizing or layout
             // changes.
-            if ((LogoName ?? "") == "")
+            if (string.IsNullOrEmpty(LogoName))
             {
                 try
                 {
