@@ -215,42 +215,42 @@ namespace BriviNix
                     _hints.Add(ZXing.EncodeHintType.ERROR_CORRECTION, ZXing.QrCode.Internal.ErrorCorrectionLevel.H);
                     var matrix = barcodeWriter.encode(QrInfo, ZXing.BarcodeFormat.QR_CODE, PWidth, PHeight, _hints);
                     var writer = new ZXing.BarcodeWriter();
-                    var writeableBitmap = writer.Write(matrix);
+                    var qrBitmap = writer.Write(matrix);
                     // The enclosing rectangle leaves out the quiet zone, so the logo size follows
                     // the modules and not the margin.
                     int[] rec = matrix.getEnclosingRectangle(); // 获取二维码实际尺寸（去掉二维码两边空白后的实际尺寸）
-                    var avatar = new System.Drawing.Bitmap(LogoName);
+                    var logo = new System.Drawing.Bitmap(LogoName);
                     // The logo takes at most a third of the symbol's width and height, and it is
                     // never enlarged past its own size. For example, a 330-pixel symbol with an
                     // 800-pixel logo gives 110; a 60-pixel logo stays 60.
-                    var avatarWidth = System.Convert.ToInt32(Math.Round(Math.Min(rec[2] / 3d, avatar.Width))); // LOGO宽度
-                    var avatarHeight = System.Convert.ToInt32(Math.Round(Math.Min(rec[3] / 3d, avatar.Height))); // LOGO高度
+                    var logoWidth = System.Convert.ToInt32(Math.Round(Math.Min(rec[2] / 3d, logo.Width))); // LOGO宽度
+                    var logoHeight = System.Convert.ToInt32(Math.Round(Math.Min(rec[3] / 3d, logo.Height))); // LOGO高度
                     // The logo is centred on the whole bitmap, margins included, so that it lands
                     // in the middle of the symbol. For example, (400 - 110) / 2 = 145.
-                    int avatarLeft = System.Convert.ToInt32(Math.Round((writeableBitmap.Width - avatarWidth) / 2d)); // LOGO左边距
-                    int avatarTop = System.Convert.ToInt32(Math.Round((writeableBitmap.Height - avatarHeight) / 2d)); // LOGO上边距
+                    int logoLeft = System.Convert.ToInt32(Math.Round((qrBitmap.Width - logoWidth) / 2d)); // LOGO左边距
+                    int logoTop = System.Convert.ToInt32(Math.Round((qrBitmap.Height - logoHeight) / 2d)); // LOGO上边距
                     // The 32-bit ARGB canvas allows transparent logos to be drawn onto the copied
                     // barcode.
-                    var bitmapMerge = new System.Drawing.Bitmap(writeableBitmap.Width, writeableBitmap.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb); // 合并LOGO和二维码
+                    var bitmapMerge = new System.Drawing.Bitmap(qrBitmap.Width, qrBitmap.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb); // 合并LOGO和二维码
                     using (var graphics = System.Drawing.Graphics.FromImage(bitmapMerge))
                     {
                         graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                         graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                         graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
-                        graphics.DrawImage(writeableBitmap, 0, 0);
+                        graphics.DrawImage(qrBitmap, 0, 0);
                     }
 
                     using (var graphics = System.Drawing.Graphics.FromImage(bitmapMerge))
                     {
                         // The white fill stops modules from showing through transparent parts of
                         // the logo, so the covered area reads as one blank block.
-                        graphics.FillRectangle(System.Drawing.Brushes.White, avatarLeft, avatarTop, avatarWidth, avatarHeight);
-                        graphics.DrawImage(avatar, avatarLeft, avatarTop, avatarWidth, avatarHeight);
+                        graphics.FillRectangle(System.Drawing.Brushes.White, logoLeft, logoTop, logoWidth, logoHeight);
+                        graphics.DrawImage(logo, logoLeft, logoTop, logoWidth, logoHeight);
                     }
 
                     System.Windows.Forms.Clipboard.SetDataObject(bitmapMerge, true);
-                    writeableBitmap.Dispose();
-                    avatar.Dispose();
+                    qrBitmap.Dispose();
+                    logo.Dispose();
                     bitmapMerge.Dispose();
                     functionReturnValue = true;
                 }
@@ -307,32 +307,32 @@ namespace BriviNix
                     _hints.Add(ZXing.EncodeHintType.ERROR_CORRECTION, ZXing.QrCode.Internal.ErrorCorrectionLevel.H);
                     var matrix = barcodeWriter.encode(QrInfo, ZXing.BarcodeFormat.QR_CODE, PWidth, PHeight, _hints);
                     var writer = new ZXing.BarcodeWriter();
-                    var writeableBitmap = writer.Write(matrix);
+                    var qrBitmap = writer.Write(matrix);
                     int[] rec = matrix.getEnclosingRectangle(); // 获取二维码实际尺寸（去掉二维码两边空白后的实际尺寸）
-                    var avatar = new System.Drawing.Bitmap(LogoName);
-                    var avatarWidth = System.Convert.ToInt32(Math.Round(Math.Min(rec[2] / 3d, avatar.Width))); // LOGO宽度
-                    var avatarHeight = System.Convert.ToInt32(Math.Round(Math.Min(rec[3] / 3d, avatar.Height))); // LOGO高度
-                    int avatarLeft = System.Convert.ToInt32(Math.Round((writeableBitmap.Width - avatarWidth) / 2d)); // LOGO左边距
-                    int avatarTop = System.Convert.ToInt32(Math.Round((writeableBitmap.Height - avatarHeight) / 2d)); // LOGO上边距
-                    var bitmapMerge = new System.Drawing.Bitmap(writeableBitmap.Width, writeableBitmap.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb); // 合并LOGO和二维码
+                    var logo = new System.Drawing.Bitmap(LogoName);
+                    var logoWidth = System.Convert.ToInt32(Math.Round(Math.Min(rec[2] / 3d, logo.Width))); // LOGO宽度
+                    var logoHeight = System.Convert.ToInt32(Math.Round(Math.Min(rec[3] / 3d, logo.Height))); // LOGO高度
+                    int logoLeft = System.Convert.ToInt32(Math.Round((qrBitmap.Width - logoWidth) / 2d)); // LOGO左边距
+                    int logoTop = System.Convert.ToInt32(Math.Round((qrBitmap.Height - logoHeight) / 2d)); // LOGO上边距
+                    var bitmapMerge = new System.Drawing.Bitmap(qrBitmap.Width, qrBitmap.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb); // 合并LOGO和二维码
                     using (var graphics = System.Drawing.Graphics.FromImage(bitmapMerge))
                     {
                         graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                         graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                         graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
-                        graphics.DrawImage(writeableBitmap, 0, 0);
+                        graphics.DrawImage(qrBitmap, 0, 0);
                     }
 
                     using (var graphics = System.Drawing.Graphics.FromImage(bitmapMerge))
                     {
-                        graphics.FillRectangle(System.Drawing.Brushes.White, avatarLeft, avatarTop, avatarWidth, avatarHeight);
-                        graphics.DrawImage(avatar, avatarLeft, avatarTop, avatarWidth, avatarHeight);
+                        graphics.FillRectangle(System.Drawing.Brushes.White, logoLeft, logoTop, logoWidth, logoHeight);
+                        graphics.DrawImage(logo, logoLeft, logoTop, logoWidth, logoHeight);
                     }
 
                     // The merged bitmap is saved in a format chosen from the file name's
                     // extension; with no known extension it becomes PNG.
-                    writeableBitmap.Dispose();
-                    avatar.Dispose();
+                    qrBitmap.Dispose();
+                    logo.Dispose();
                     bitmapMerge.Save(FileName);
                     bitmapMerge.Dispose();
                     functionReturnValue = true;
